@@ -1,0 +1,571 @@
+namespace RenleTec
+{
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Xml.Serialization;
+    using System.ServiceModel;
+    using KactusDiscovery;
+    using System.Runtime.InteropServices;
+    using System.ServiceModel.Channels;
+
+
+    /// <summary>
+    /// COM-visible proxy that forwards each call to the WCF session channel and turns failures into
+    /// COMException so the COM caller gets an error HRESULT.
+    /// </summary>
+    [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), Guid("0A36A359-7B34-4981-A644-CCE3B423D45F"), ProgId("RenleTec.ZalroRio")]
+    public class ZalroRio : IAppServerClient, Midas.IAppServer, IDisposable
+    {
+        private ServiceReference.IZalroRioWCF com;
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+
+        /// <summary>
+        /// A communication failure or timeout triggers one reconnect and one retry; a failure
+        /// inside the retry is not caught here and escapes without COM wrapping.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj2 == null)
+                {
+                    // A null result becomes DBNull so the COM caller receives an empty variant
+                    // value rather than a null reference.
+                    return DBNull.Value;
+                }
+                return obj2;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj3 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj3;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj4 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj4;
+            }
+            catch (Exception exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // Null command text is sent as an empty string.
+            if (CommandText == null)
+            {
+                CommandText = "";
+            }
+            // DBNull parameters become an empty string, which is then wrapped as a single-element
+            // array.
+            if (Params is DBNull)
+            {
+                Params = "";
+            }
+            object[] objArray = null;
+            // The contract takes object[]; a scalar such as "" or 5 becomes a one-element array,
+            // e.g. 5 becomes { 5 }.
+            objArray = (Params is object[] && (!(Params is DBNull))) ? ((object[]) Params) : new object[] { Params };
+            try
+            {
+                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                // The caller's Params is reset to an empty string after every successful call; any
+                // values the server wrote back to objArray are not returned.
+                Params = "";
+                return obj2;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj3;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj4;
+            }
+            catch (Exception exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        /// <summary>
+        /// Only communication failures retry here; a timeout is reported to the caller with the
+        /// inactivity message instead of reconnecting.
+        /// </summary>
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] dataIN = null;
+            // DBNull is sent as { "" }. Any other value must already be an object[], otherwise the
+            // cast throws before the try block and no COMException wrapping happens.
+            dataIN = !(Data is DBNull) ? ((object[]) Data) : new object[] { "" };
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, dataIN);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, dataIN);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        /// <summary>
+        /// No retry: every failure, including a dropped connection, is raised to the caller.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            #region
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+            #endregion
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+
+                // Kept before the call so InicializaServer can log in again with the same input
+                // after a dropped session.
+                g_data_in = p_data_in;
+                #region
+                object[] p_data_out_;
+                int return_;
+                object[] data_in = (object[])p_data_in;
+                return_ = com.ProgramLogin(data_in, out p_data_out_, out p_txtError);
+                p_data_out = p_data_out_;
+                #endregion
+                return return_;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                // Connection failures during login are not thrown; the caller gets 0 with the
+                // exception text in p_txtError.
+                p_data_out = 0;
+                p_txtError = exception2.Message;
+                return 0;
+            }
+            catch (TimeoutException exception3)
+            {
+                p_data_out = 0;
+                p_txtError = exception3.Message;
+                return 0;
+            }
+
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// No reconnect here; connection failures and timeouts both raise the inactivity message.
+        /// </summary>
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+
+            object[] dataIN = null;
+            // Same rule as AS_DataRequest: the cast runs outside the try, so a non-array input
+            // throws an InvalidCastException unwrapped.
+            dataIN = !(pDataIN is DBNull) ? ((object[])pDataIN) : new object[] { "" };
+            try
+            {
+                object[] out_;
+                int result = com.Generic(dataIN, out out_);
+                pDataOUT = out_;
+                return result;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// Returns the server's clock rather than the local one; failures are never retried.
+        /// </summary>
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return com.BuscarFechaServidor();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                // The casts in this method and those that follow are inside the try, so a
+                // non-array input ends up as a COMException through the generic handler.
+                object[] arrPrograma = (object[])pArrPrograma;
+
+                object[] dataOUT;
+                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+                pDataOUT = dataOUT;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] dataIN = (object[])pDataIN;
+                int result = com.GenerarRMT(dataIN);
+                return result;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] dataIN = (object[])pDataIN;
+                com.AsignaEmpresa(dataIN);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// Retries once after a communication failure or timeout, re-reading pDataIN. A failure
+        /// during the reconnect or the retry propagates without COM wrapping.
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] dataIN = (object[])pDataIN;
+                object[] dataOUT;
+
+                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                pDataOUT = dataOUT;
+                return result;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+
+                object[] dataIN = (object[])pDataIN;
+                object[] dataOUT;
+
+                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+
+                pDataOUT = dataOUT;
+                return result;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+
+                object[] dataIN = (object[])pDataIN;
+                object[] dataOUT;
+
+                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+
+                pDataOUT = dataOUT;
+                return result;
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Rebuilds the channel with the last Set_Appserver arguments and replays the last
+        /// ProgramLogin input, so it requires both to have run before. A login result of 1 raises
+        /// the login error text instead of retrying.
+        /// </summary>
+        private void InicializaServer()
+        {
+            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            // This goes through the public ProgramLogin, so a communication or timeout failure
+            // here comes back as 0 rather than an exception and the caller's retry then runs on
+            // the new channel anyway.
+            if (this.ProgramLogin(this.g_data_in, out g_data_out, out g_Txterror) == 1)
+            {
+                throw new COMException(this.g_Txterror);
+            }
+        }
+
+        /// <summary>
+        /// Must be called before any other member, since com stays null until then. The two values
+        /// are kept so a reconnect can rebuild the same channel.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            this.g_valueA = valueA;
+            this.g_valueB = valueB;
+            this.com = new ServiceWrapper<ServiceReference.IZalroRioWCF>(valueA, valueB).Channel;
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// A faulted channel cannot be closed cleanly, so it is aborted; otherwise it is closed
+        /// gracefully.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.com != null)
+            {
+                if (((IClientChannel)this.com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)this.com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel)this.com).Close();
+                }
+            }
+        }
+    }
+}
