@@ -536,12 +536,17 @@ namespace RenleTec
 
         /// <summary>
         /// Must be called before any other member, since com stays null until then. The two values
-        /// are kept so a reconnect can rebuild the same channel.
+        /// are kept so a reconnect can rebuild the same channel. The channel it replaces is aborted,
+        /// since after a dropped connection it can't be closed cleanly.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<ServiceReference.IZalroRioWCF>(valueA, valueB).Channel;
         }
 
