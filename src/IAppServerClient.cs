@@ -2,7 +2,6 @@ namespace RenleTec
 {
     using System;
     using System.Runtime.InteropServices;
-    using RenleTec.ServiceReference;
 
     /// <summary>
     /// Only Set_Appserver and these business calls are declared here; the provider calls reach COM

@@ -1,12 +1,9 @@
 namespace RenleTec
 {
     using System;
-    using System.Runtime.CompilerServices;
-    using System.Xml.Serialization;
     using System.ServiceModel;
     using KactusDiscovery;
     using System.Runtime.InteropServices;
-    using System.ServiceModel.Channels;
 
 
     /// <summary>
