@@ -13,13 +13,13 @@ namespace RenleTec
     [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), Guid("0A36A359-7B34-4981-A644-CCE3B423D45F"), ProgId("RenleTec.ZalroRio")]
     public class ZalroRio : IAppServerClient, Midas.IAppServer, IDisposable
     {
-        private ServiceReference.IZalroRioWCF com;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private ServiceReference.IZalroRioWCF channel;
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// A communication failure or timeout triggers one reconnect and one retry; a failure
@@ -29,7 +29,7 @@ namespace RenleTec
         {
             try
             {
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
                     // A null result becomes DBNull so the COM caller receives an empty variant
@@ -45,7 +45,7 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
                     return DBNull.Value;
@@ -55,7 +55,7 @@ namespace RenleTec
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
                     return DBNull.Value;
@@ -87,7 +87,7 @@ namespace RenleTec
             paramArray = (Params is object[] && (!(Params is DBNull))) ? ((object[]) Params) : new object[] { Params };
             try
             {
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
                 // The caller's Params is reset to an empty string after every successful call; any
                 // values the server wrote back to paramArray are not returned.
                 Params = "";
@@ -100,14 +100,14 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -129,7 +129,7 @@ namespace RenleTec
             dataIN = !(Data is DBNull) ? ((object[]) Data) : new object[] { "" };
             try
             {
-                return this.com.AS_DataRequest(ProviderName, dataIN);
+                return this.channel.AS_DataRequest(ProviderName, dataIN);
             }
             catch (FaultException exception)
             {
@@ -138,11 +138,11 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, dataIN);
+                return this.channel.AS_DataRequest(ProviderName, dataIN);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -154,7 +154,7 @@ namespace RenleTec
         {
             try
             {
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (FaultException exception)
             {
@@ -163,11 +163,11 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -179,7 +179,7 @@ namespace RenleTec
         {
             try
             {
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException exception)
             {
@@ -188,11 +188,11 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -204,7 +204,7 @@ namespace RenleTec
         {
             try
             {
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException exception)
             {
@@ -213,11 +213,11 @@ namespace RenleTec
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -232,7 +232,7 @@ namespace RenleTec
         {
             try
             {
-                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                this.channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             #region
             catch (FaultException exception)
@@ -245,7 +245,7 @@ namespace RenleTec
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -266,7 +266,7 @@ namespace RenleTec
                 object[] p_data_out_;
                 int return_;
                 object[] data_in = (object[])p_data_in;
-                return_ = com.ProgramLogin(data_in, out p_data_out_, out p_txtError);
+                return_ = channel.ProgramLogin(data_in, out p_data_out_, out p_txtError);
                 p_data_out = p_data_out_;
                 #endregion
                 return return_;
@@ -309,7 +309,7 @@ namespace RenleTec
             try
             {
                 object[] out_;
-                int result = com.Generic(dataIN, out out_);
+                int result = channel.Generic(dataIN, out out_);
                 pDataOUT = out_;
                 return result;
             }
@@ -319,11 +319,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -338,7 +338,7 @@ namespace RenleTec
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (FaultException exception)
             {
@@ -346,11 +346,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -362,7 +362,7 @@ namespace RenleTec
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException exception)
             {
@@ -370,11 +370,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -391,7 +391,7 @@ namespace RenleTec
                 object[] arrPrograma = (object[])pArrPrograma;
 
                 object[] dataOUT;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+                channel.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
                 pDataOUT = dataOUT;
             }
             catch (FaultException exception)
@@ -400,11 +400,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -417,7 +417,7 @@ namespace RenleTec
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(dataIN);
+                int result = channel.GenerarRMT(dataIN);
                 return result;
             }
             catch (FaultException exception)
@@ -426,11 +426,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -444,7 +444,7 @@ namespace RenleTec
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                com.AsignaEmpresa(dataIN);
+                channel.AsignaEmpresa(dataIN);
             }
             catch (FaultException exception)
             {
@@ -452,11 +452,11 @@ namespace RenleTec
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -475,7 +475,7 @@ namespace RenleTec
                 object[] dataIN = (object[])pDataIN;
                 object[] dataOUT;
 
-                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                int result = channel.EjecutarSQL(dataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return result;
             }
@@ -490,7 +490,7 @@ namespace RenleTec
                 object[] dataIN = (object[])pDataIN;
                 object[] dataOUT;
 
-                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                int result = channel.EjecutarSQL(dataIN, out dataOUT, out pStError);
 
                 pDataOUT = dataOUT;
                 return result;
@@ -502,7 +502,7 @@ namespace RenleTec
                 object[] dataIN = (object[])pDataIN;
                 object[] dataOUT;
 
-                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                int result = channel.EjecutarSQL(dataIN, out dataOUT, out pStError);
 
                 pDataOUT = dataOUT;
                 return result;
@@ -521,7 +521,7 @@ namespace RenleTec
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             // This goes through the public ProgramLogin, so a communication or timeout failure
             // here comes back as 0 rather than an exception and the caller's retry then runs on
             // the new channel anyway.
@@ -532,19 +532,19 @@ namespace RenleTec
         }
 
         /// <summary>
-        /// Must be called before any other member, since com stays null until then. The two values
-        /// are kept so a reconnect can rebuild the same channel. The channel it replaces is aborted,
-        /// since after a dropped connection it can't be closed cleanly.
+        /// Must be called before any other member, since the channel stays null until then. The host
+        /// (valueA) and port (valueB) are kept so a reconnect can rebuild the same channel. The
+        /// channel it replaces is aborted, since after a dropped connection it can't be closed cleanly.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            if (this.com != null)
+            this.g_host = valueA;
+            this.g_port = valueB;
+            if (this.channel != null)
             {
-                ((IClientChannel)this.com).Abort();
+                ((IClientChannel)this.channel).Abort();
             }
-            this.com = new ServiceWrapper<ServiceReference.IZalroRioWCF>(valueA, valueB).Channel;
+            this.channel = new ServiceWrapper<ServiceReference.IZalroRioWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -557,15 +557,15 @@ namespace RenleTec
         /// </summary>
         public void Dispose()
         {
-            if (this.com != null)
+            if (this.channel != null)
             {
-                if (((IClientChannel)this.com).State == CommunicationState.Faulted)
+                if (((IClientChannel)this.channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)this.com).Abort();
+                    ((IClientChannel)this.channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)this.com).Close();
+                    ((IClientChannel)this.channel).Close();
                 }
             }
         }
