@@ -81,10 +81,9 @@ namespace RenleTec
             {
                 Params = "";
             }
-            object[] paramArray = null;
             // The contract takes object[]; a scalar such as "" or 5 becomes a one-element array,
             // e.g. 5 becomes { 5 }.
-            paramArray = (Params is object[] && (!(Params is DBNull))) ? ((object[]) Params) : new object[] { Params };
+            object[] paramArray = (Params is object[]) ? ((object[]) Params) : new object[] { Params };
             try
             {
                 object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
@@ -123,10 +122,9 @@ namespace RenleTec
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] dataIN = null;
             // DBNull is sent as { "" }. Any other value must already be an object[], otherwise the
             // cast throws before the try block and no COMException wrapping happens.
-            dataIN = !(Data is DBNull) ? ((object[]) Data) : new object[] { "" };
+            object[] dataIN = !(Data is DBNull) ? ((object[]) Data) : new object[] { "" };
             try
             {
                 return this.channel.AS_DataRequest(ProviderName, dataIN);
@@ -234,7 +232,6 @@ namespace RenleTec
             {
                 this.channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
-            #region
             catch (FaultException exception)
             {
                 throw new COMException(exception.Message);
@@ -251,25 +248,20 @@ namespace RenleTec
             {
                 throw new COMException(exception.GetType().FullName + exception.Message);
             }
-            #endregion
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
             try
             {
-
                 // Kept before the call so InicializaServer can log in again with the same input
                 // after a dropped session.
                 g_data_in = p_data_in;
-                #region
-                object[] p_data_out_;
-                int return_;
-                object[] data_in = (object[])p_data_in;
-                return_ = channel.ProgramLogin(data_in, out p_data_out_, out p_txtError);
-                p_data_out = p_data_out_;
-                #endregion
-                return return_;
+                object[] dataIN = (object[])p_data_in;
+                object[] dataOUT;
+                int result = channel.ProgramLogin(dataIN, out dataOUT, out p_txtError);
+                p_data_out = dataOUT;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -301,16 +293,14 @@ namespace RenleTec
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-
-            object[] dataIN = null;
             // Same rule as AS_DataRequest: the cast runs outside the try, so a non-array input
             // throws an InvalidCastException unwrapped.
-            dataIN = !(pDataIN is DBNull) ? ((object[])pDataIN) : new object[] { "" };
+            object[] dataIN = !(pDataIN is DBNull) ? ((object[])pDataIN) : new object[] { "" };
             try
             {
-                object[] out_;
-                int result = channel.Generic(dataIN, out out_);
-                pDataOUT = out_;
+                object[] dataOUT;
+                int result = channel.Generic(dataIN, out dataOUT);
+                pDataOUT = dataOUT;
                 return result;
             }
             catch (FaultException exception)
@@ -417,8 +407,7 @@ namespace RenleTec
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int result = channel.GenerarRMT(dataIN);
-                return result;
+                return channel.GenerarRMT(dataIN);
             }
             catch (FaultException exception)
             {
